@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using MelonLoader;
 using Steamworks;
 using UnityEngine;
@@ -15,5 +16,29 @@ namespace MimesisMap
         /// </summary>
         public string Name;
         public bool Indoor;
+    }
+
+    /// <summary>One loose loot item: position, price, whether it's inside, and its map tile or -1.</summary>
+    internal struct LootDot
+    {
+        public Vector3 Pos;
+        public int Price;
+        public bool Indoor;
+        public int Tile;
+    }
+
+    /// <summary>What a map view draws this frame around the focus.</summary>
+    internal struct FrameCtx
+    {
+        public bool Indoor;
+        /// <summary>Map tile the focus stands in, or -1.</summary>
+        public int CurTile;
+        public Vector3 FocusPos;
+        public float Yaw;
+        public List<LootDot> Loot;
+        /// <summary>Highest price among Loot.</summary>
+        public int MaxPrice;
+        public List<ActorDot> Monsters;
+        public List<ActorDot> Mates;
     }
 }

@@ -42,4 +42,18 @@ namespace MimesisMap
         Circle = 0,
         Square = 1,
     }
+
+    /// <summary>Which rooms the map shows: the ones visited, or all of them.</summary>
+    public enum RevealMode
+    {
+        Explored = 0,
+        Full = 1,
+    }
+
+    /// <summary>FollowView turns the map with your view; NorthUp keeps north at the top.</summary>
+    public enum Orientation
+    {
+        FollowView = 0,
+        NorthUp = 1,
+    }
 }

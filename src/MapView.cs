@@ -323,13 +323,13 @@ namespace MimesisMap
                 // For example, a 200 px minimap at range 25 gives 100 / 25 = 4 px per metre.
                 ppm = Mathf.Min(panelHalf.x, panelHalf.y) / Mathf.Clamp(Cfg.MiniRange.Value, 3f, 300f);
                 center = focusXZ;
-                rot = (Cfg.MiniOrientation.Value == MapOrientation.RotateWithPlayer) ? ctx.Yaw : 0f;
+                rot = (Cfg.MiniOrientation.Value == Orientation.FollowView) ? ctx.Yaw : 0f;
             }
             else
             {
                 // With nothing shown, the fallback is a 60 m box around the player.
                 if (!haveFocus) focus = new Rect(focusXZ - Vector2.one * 30f, Vector2.one * 60f);
-                rot = (Cfg.BigMapRotateE.Value == BigRotate.RotateWithPlayer) ? ctx.Yaw : 0f;
+                rot = (Cfg.BigMapRotateE.Value == Orientation.FollowView) ? ctx.Yaw : 0f;
                 // Fit the rooms shown on the map into the usable area, and compute it
                 // ONCE per opening of the map. It is NEVER refitted after that: not as
                 // rooms are explored, not while rotating, not when the margins change.
@@ -343,7 +343,7 @@ namespace MimesisMap
                 if (_fitStamp != MapController.BigOpenStamp || fit <= 0f)
                 {
                     _fitStamp = MapController.BigOpenStamp;
-                    if ((BigRotate)Cfg.BigMapRotateE.Value == BigRotate.RotateWithPlayer)
+                    if (Cfg.BigMapRotateE.Value == Orientation.FollowView)
                     {
                         // Rotated: every corner has to fit inside the circle that
                         // contains the panel, or the diagonals run off the edge when

@@ -14,4 +14,15 @@ namespace MimesisMap
         public Color Color;
         public Shape Shape;
     }
+
+    /// <summary>Glyph of a marker; Dot is the default circle.</summary>
+    internal enum Shape
+    {
+        Dot,
+        Arrow,
+        Diamond,
+        Square,
+        Stairs,
+        Ring,
+    }
 }
