@@ -128,9 +128,9 @@ namespace MimesisMap
             _rebuild = false;
             MapModel old = Model;
             Model = MapModel.Build(dungeons, seed, Cfg.Resolution.Value);
-            // The same level keeps what was revealed.
-            if (old != null && old.Key == key)
-                for (int i = 0; i < Model.Tiles.Count; i++) Model.Tiles[i].Revealed = old.Tiles[i].Revealed;
+            // A rebuild keeps what was revealed.
+            if (old != null)
+                for (int i = 0; i < Model.Tiles.Count && i < old.Tiles.Count; i++) Model.Tiles[i].Revealed = old.Tiles[i].Revealed;
             _nextPath = 0f;
             MelonLogger.Msg("[MimesisMap] Map built: " + Model.Tiles.Count + " rooms, " + Model.Exits.Count / 2 + " exits, key " + key);
         }

@@ -21,7 +21,6 @@ namespace Steamworks
     public struct LobbyChatMsg_t
     {
         public ulong m_ulSteamIDLobby;
-        public ulong m_ulSteamIDUser;
         public uint m_iChatID;
     }
 
@@ -62,7 +61,7 @@ namespace Steamworks
             chat.Add((member, body[..size]));
             Callback<LobbyChatMsg_t>.Raise(new LobbyChatMsg_t
             {
-                m_ulSteamIDLobby = lobby.m_SteamID, m_ulSteamIDUser = member.m_SteamID, m_iChatID = (uint)(chat.Count - 1),
+                m_ulSteamIDLobby = lobby.m_SteamID, m_iChatID = (uint)(chat.Count - 1),
             });
             return true;
         }

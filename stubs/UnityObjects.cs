@@ -178,7 +178,6 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
-        public int childCount => children.Count;
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -188,8 +187,6 @@ namespace UnityEngine
         }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public Transform GetChild(int i) => children[i];
-        public int GetSiblingIndex() => parent != null ? parent.children.IndexOf(this) : 0;
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public void SetSiblingIndex(int i)

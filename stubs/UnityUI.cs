@@ -111,7 +111,7 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor;
+        public Color highlightedColor, pressedColor;
     }
 
     public sealed class Button : Behaviour

@@ -20,6 +20,8 @@ namespace MimesisMap.Tests
         {
             MelonPreferences.FilePath = Path.Combine(Path.GetTempPath(), "mimesismap-tests", Guid.NewGuid() + ".cfg");
             Mod.OnInitializeMelon();
+            // A test that failed with the settings window open leaves it so.
+            if (SettingsWindow.Open) SettingsWindow.Toggle();
             Host.LoadScene();
             Host.Frame(Mod);
             Level = Example.Level.Build();
