@@ -52,11 +52,11 @@ namespace MimesisMap
             ProtoActor focus = GameAccess.Focus();
             if (Model == null || focus == null) return;
 
-            _focusTile = Model.FindTile(focus.transform.position + Vector3.up * 0.3f);
+            _focusTile = TileAt(focus.transform.position);
             Reveal(_focusTile);
             if (Cfg.RevealByTeammates.Value)
                 foreach (ProtoActor p in GameAccess.Players)
-                    if (p != null) Reveal(Model.FindTile(p.transform.position + Vector3.up * 0.3f));
+                    if (p != null) Reveal(TileAt(p.transform.position));
 
             // The A* search is synchronous, so the route is refreshed at most twice a second.
             if (Time.unscaledTime >= _nextPath)
@@ -135,6 +135,9 @@ namespace MimesisMap
             MelonLogger.Msg("[MimesisMap] Map built: " + Model.Tiles.Count + " rooms, " + Model.Exits.Count / 2 + " exits, key " + key);
         }
 
+        /// <summary>The tile a position on the floor stands in, looked up a little above it as ExitPath does.</summary>
+        private static int TileAt(Vector3 p) => Model.FindTile(p + Vector3.up * 0.3f);
+
         private static void Reveal(int tile)
         {
             if (tile < 0 || Model.Tiles[tile].Revealed) return;
@@ -201,7 +204,7 @@ namespace MimesisMap
             {
                 if (lm == null) continue;
                 Vector3 p = lm.transform.position;
-                int tile = Model.FindTile(p + Vector3.up * 0.3f);
+                int tile = TileAt(p);
                 Loot.Add(new LootDot { Pos = p, Price = lm.Price, Indoor = tile >= 0, Tile = tile });
                 maxPrice = Mathf.Max(maxPrice, lm.Price);
             }
@@ -225,7 +228,7 @@ namespace MimesisMap
         private static ActorDot Dot(ProtoActor a)
         {
             Vector3 p = a.transform.position;
-            return new ActorDot { Pos = p, Yaw = a.transform.eulerAngles.y, Indoor = Model.FindTile(p + Vector3.up * 0.3f) >= 0 };
+            return new ActorDot { Pos = p, Yaw = a.transform.eulerAngles.y, Indoor = TileAt(p) >= 0 };
         }
     }
 }
