@@ -166,7 +166,8 @@ namespace MimesisMap
             _mini.SetVisible(Model != null && Cfg.MiniEnabled.Value && !menu);
             _big.SetVisible(Model != null && _bigOpen && !menu);
             ProtoActor focus = GameAccess.Focus();
-            if (Model == null || focus == null) return;
+            // Hidden views draw nothing, so the frame's markers are gathered only for a shown one.
+            if (Model == null || focus == null || !(_mini.Visible || _big.Visible)) return;
 
             FrameCtx ctx = Frame(focus);
             // The canvas scaler matches the 1080 px reference height.
