@@ -22,8 +22,8 @@ namespace MimesisMap
         /// <summary>The big map's pan from the focus, in world metres (x, z).</summary>
         public static Vector2 BigPan;
 
-        private static bool _bigOpen, _rebuild;
-        private static int _focusTile = -1;
+        private static bool _bigOpen, _rebuild, _capturing;
+        private static int _focusTile = -1, _binds;
         private static float _nextPath, _nextLevelCheck;
         private static MapView _mini, _big;
         private static MapModel _bound;
@@ -34,6 +34,7 @@ namespace MimesisMap
         public static void Init()
         {
             Sharing.Received += OnReceived;
+            _binds = BindKeys();
         }
 
         public static void ForceRebuild() => _rebuild = true;
@@ -46,7 +47,12 @@ namespace MimesisMap
 
         public static void Update()
         {
-            if (!SettingsWindow.Capturing) Keys();
+            // SettingsWindow.Update runs first, so the press that ends a capture is the new binding, not a bind: no binds
+            // on the frame after a capture, or on which a binding changed (a capture begun in OnGUI and ended at once).
+            int binds = BindKeys();
+            if (!SettingsWindow.Capturing && !_capturing && binds == _binds) Keys();
+            _capturing = SettingsWindow.Capturing;
+            _binds = binds;
             GameAccess.Scan();
             TrackLevel();
             ProtoActor focus = GameAccess.Focus();
@@ -99,6 +105,14 @@ namespace MimesisMap
                 Vector2 d = m.delta.ReadValue() / CanvasScale();
                 BigPan -= (Vector2)(Quaternion.Euler(0f, 0f, -_big.LastRot) * (Vector3)d) / _big.LastPpm;
             }
+        }
+
+        /// <summary>A hash of every binding's keys, which changes on the frame a capture sets one.</summary>
+        private static int BindKeys()
+        {
+            int h = 0;
+            foreach (Bind b in Cfg.Binds) h = System.HashCode.Combine(h, b.Main.Value, b.Alt.Value);
+            return h;
         }
 
         /// <summary>Entering a level builds the model, leaving it drops it; a new key or ForceRebuild builds it again.</summary>

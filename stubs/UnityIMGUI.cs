@@ -1,6 +1,6 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin). It draws nothing: a window runs
-// its function, window titles and labels are recorded in GUI.Drawn, and the button or toggle whose text the host
-// names in GUI.Click is clicked once.
+// its function, window titles and labels are recorded in GUI.Drawn, and the button, toggle or toolbar/grid item
+// whose text the host names in GUI.Click is clicked once.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -54,7 +54,7 @@ namespace UnityEngine
         public static GUISkin skin { get; set; } = new GUISkin();
         /// <summary>Window titles and labels drawn since the host last cleared it.</summary>
         public static readonly List<string> Drawn = new();
-        /// <summary>The text of the button or toggle the host clicks next; cleared once clicked.</summary>
+        /// <summary>The text of the button, toggle or toolbar/grid item the host clicks next; cleared once clicked.</summary>
         public static string Click;
 
         public static void DragWindow(Rect position) { }
@@ -92,7 +92,13 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) => GUI.Clicked(text);
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUI.Clicked(text) ? !value : value;
         public static float HorizontalSlider(float value, float left, float right, params GUILayoutOption[] options) => value;
-        public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => selected;
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) => selected;
+        public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => Pick(selected, texts);
+        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) => Pick(selected, texts);
+
+        private static int Pick(int selected, string[] texts)
+        {
+            int i = System.Array.FindIndex(texts, GUI.Clicked);
+            return i < 0 ? selected : i;
+        }
     }
 }

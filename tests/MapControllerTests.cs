@@ -224,6 +224,10 @@ namespace MimesisMap.Tests
             GUI.Click = "Reset exploration";
             Frames(1);
             Assert.Equal(0, Model.RevealedCount);
+
+            GUI.Click = "Full map";
+            Frames(1);
+            Assert.Equal(RevealMode.Full, Cfg.Reveal.Value);
             Tap(UnityEngine.InputSystem.Key.Escape);
         }
 
@@ -235,6 +239,17 @@ namespace MimesisMap.Tests
             Frames(1);
             Tap(UnityEngine.InputSystem.Key.K);
             Assert.Equal("K", Cfg.BRecenter.Main.Value);
+
+            // The press that ends a capture is the binding, not a press of the bind.
+            GUI.Click = "F8";
+            Frames(1);
+            Tap(UnityEngine.InputSystem.Key.F9);
+            Assert.Equal("F9", Cfg.SettingsKey.Value);
+            Assert.True(SettingsWindow.Open);
+            GUI.Click = "F9";
+            Frames(2);
+            Tap(UnityEngine.InputSystem.Key.F9);
+            Assert.True(SettingsWindow.Open);
 
             GUI.Click = "Home";
             Frames(1);
