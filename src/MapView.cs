@@ -49,8 +49,8 @@ namespace MimesisMap
         private Text _info;
         private MapModel _model;
         /// <summary>
-        /// The out-of-range value makes the first Tick always apply the sprites for the current
-        /// shape.
+        /// The out-of-range value, set again by Destroy, makes the first Tick of each new UI always
+        /// apply the sprites for the current shape.
         /// </summary>
         private MiniShape _shape = (MiniShape)(-1);
         private int _fitStamp = -1;
@@ -118,6 +118,7 @@ namespace MimesisMap
             _outdoor = null;
             _labels.Clear();
             _model = null;
+            _shape = (MiniShape)(-1);
         }
 
         public void SetVisible(bool v)

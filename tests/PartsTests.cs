@@ -41,6 +41,25 @@ namespace MimesisMap.Tests
         }
 
         [Fact]
+        public void AViewMadeAgainGetsItsSpritesAgain()
+        {
+            var canvas = new GameObject("TestCanvas", typeof(RectTransform)).transform;
+            var view = new MapView(true);
+            var ctx = new FrameCtx { Loot = new(), Monsters = new(), Mates = new() };
+            for (int i = 0; i < 2; i++)
+            {
+                view.Destroy();
+                Frames(1);
+                view.Create(canvas);
+                view.Bind(Built(0));
+                view.SetVisible(true);
+                view.Tick(ctx, new Vector2(1920, 1080));
+            }
+
+            Assert.NotNull(canvas.Find("MimesisMinimap").Find("Frame").gameObject.GetComponent<UnityEngine.UI.Image>().sprite);
+        }
+
+        [Fact]
         public void BindNamesReadKeysMouseButtonsAndTheWheel()
         {
             Assert.True(Cfg.TryKey("equals", out Key key) && key == Key.Equals);
