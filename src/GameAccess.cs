@@ -199,7 +199,7 @@ internal static class GameAccess
         // body yaw.
         if (focus == LocalPlayer && focus != null && !focus.dead)
         {
-            Camera cam = UnityEngine.Camera.main;
+            Camera cam = Camera.main;
             if (cam != null) return cam.transform.eulerAngles.y;
         }
         return focus != null ? focus.transform.eulerAngles.y : 0f;

@@ -116,7 +116,7 @@ internal static class GraphicRenderer
         // No post-processing or shadows in the map picture.
         try
         {
-            var cfg = UnityEngine.Rendering.Universal.CameraExtensions.GetUniversalAdditionalCameraData(_cam);
+            var cfg = _cam.GetUniversalAdditionalCameraData();
             cfg.renderPostProcessing = false;
             cfg.renderShadows = false;
         }

@@ -10,7 +10,7 @@ internal static class Loc
         get
         {
             // A Language entry that is not yet bound counts as Auto.
-            var l = Cfg.Language != null ? (Lang)Cfg.Language.Value : Lang.Auto;
+            var l = Cfg.Language != null ? Cfg.Language.Value : Lang.Auto;
             if (l == Lang.Russian) return true;
             if (l == Lang.English) return false;
             // Belarusian and Ukrainian systems also get Russian.

@@ -193,7 +193,7 @@ namespace MimesisMap
 
             // ---- size + shape --------------------------------------------
             float side;
-            MiniShape shape = _mini ? (MiniShape)Cfg.MiniShapeE.Value : MiniShape.Square;
+            MiniShape shape = _mini ? Cfg.MiniShapeE.Value : MiniShape.Square;
             if (_mini)
             {
                 side = Mathf.Clamp(Cfg.MiniSize.Value, 80f, 900f);
@@ -370,8 +370,7 @@ namespace MimesisMap
                     _fit = fit;
                 }
                 // The zoom factor is clamped to 0.5–12 and multiplies the fixed fit.
-                float zm = fit * Mathf.Clamp(Cfg.BigMapZoom.Value, 0.5f, 12f);
-                ppm = zm;
+                ppm = fit * Mathf.Clamp(Cfg.BigMapZoom.Value, 0.5f, 12f);
                 center = focusXZ + MapController.BigPan;
             }
             LastPpm = ppm;
@@ -556,7 +555,7 @@ namespace MimesisMap
             }
 
             // World metres across the panel diagonal, padded and capped.
-            float visible = new Vector2(panelSize.x, panelSize.y).magnitude / Mathf.Max(ppm, 0.001f);
+            float visible = panelSize.magnitude / Mathf.Max(ppm, 0.001f);
             // The cover is capped at 300 m so one texture never spreads over a huge area.
             float cover = Mathf.Min(visible * (_mini ? 1.35f : 1.05f), 300f);
             int res = _mini ? 512 : 1024;
