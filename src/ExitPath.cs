@@ -194,10 +194,10 @@ namespace MimesisMap
         {
             Tmp.Clear();
             // 0: player, 1: exit, 2..: doors
-            List<System.ValueTuple<Vector3, int>> nodes = new List<System.ValueTuple<Vector3, int>>
+            List<(Vector3, int)> nodes = new List<(Vector3, int)>
             {
-                new System.ValueTuple<Vector3, int>(from, fromTile),
-                new System.ValueTuple<Vector3, int>(exit.Pos, exit.Tile),
+                (from, fromTile),
+                (exit.Pos, exit.Tile),
             };
             // Doors of unexplored rooms join the graph only in full mode.
             for (int t = 0; t < model.Tiles.Count; t++)
@@ -208,7 +208,7 @@ namespace MimesisMap
                 }
                 foreach (Vector3 door in model.Tiles[t].Doors)
                 {
-                    nodes.Add(new System.ValueTuple<Vector3, int>(door, t));
+                    nodes.Add((door, t));
                 }
             }
             int count = nodes.Count;
