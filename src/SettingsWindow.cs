@@ -106,8 +106,8 @@ namespace MimesisMap
                     // The 0.01 dead zone keeps a resting wheel from counting; the sign picks up or
                     // down.
                     float scroll = mouse.scroll.ReadValue().y;
-                    if (scroll > 0.01f) pressed = "WheelUp";
-                    else if (scroll < -0.01f) pressed = "WheelDown";
+                    if (scroll > 0.01f) pressed = Cfg.WheelUp;
+                    else if (scroll < -0.01f) pressed = Cfg.WheelDown;
                     else if (mouse.middleButton.wasPressedThisFrame) pressed = "MouseMiddle";
                     else if (mouse.rightButton.wasPressedThisFrame) pressed = "MouseRight";   // no key conflict: Esc is the cancel
                     else if (mouse.backButton.wasPressedThisFrame) pressed = "MouseBack";
