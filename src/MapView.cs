@@ -330,7 +330,7 @@ namespace MimesisMap
             {
                 // With nothing shown, the fallback is a 60 m box around the player.
                 if (!haveFocus) focus = new Rect(focusXZ - Vector2.one * 30f, Vector2.one * 60f);
-                rot = (Cfg.BigMapRotateE.Value == Orientation.FollowView) ? ctx.Yaw : 0f;
+                rot = (Cfg.BigMapOrientation.Value == Orientation.FollowView) ? ctx.Yaw : 0f;
                 // Fit the rooms shown on the map into the usable area, and compute it
                 // ONCE per opening of the map. It is NEVER refitted after that: not as
                 // rooms are explored, not while rotating, not when the margins change.
@@ -344,7 +344,7 @@ namespace MimesisMap
                 if (_fitStamp != MapController.BigOpenStamp || fit <= 0f)
                 {
                     _fitStamp = MapController.BigOpenStamp;
-                    if (Cfg.BigMapRotateE.Value == Orientation.FollowView)
+                    if (Cfg.BigMapOrientation.Value == Orientation.FollowView)
                     {
                         // Rotated: every corner has to fit inside the circle that
                         // contains the panel, or the diagonals run off the edge when

@@ -30,7 +30,7 @@ namespace MimesisMap
         public static MelonPreferences_Entry<float> BigMapMarginTop;
         public static MelonPreferences_Entry<float> BigMapMarginBottom;
         public static MelonPreferences_Entry<float> BigMapMarginSide;
-        public static MelonPreferences_Entry<Orientation> BigMapRotateE;
+        public static MelonPreferences_Entry<Orientation> BigMapOrientation;
         public static MelonPreferences_Entry<bool> BigMapInteractive;   // cursor + LMB drag pan (Toggle mode)
 
         public static MelonPreferences_Entry<bool> MiniEnabled;
@@ -85,7 +85,7 @@ namespace MimesisMap
                 "Hold = visible while held, Toggle = press to open/close");
             BigMapSize = _cat.CreateEntry("BigMapSize", 1f, "Big map size (fraction of the free screen area)");
             BigMapZoom = _cat.CreateEntry("BigMapZoom", 1f, "Big map zoom (1 = fit whole map)");
-            BigMapRotateE = _cat.CreateEntry("BigMapOrientation", Orientation.FollowView, "Big map orientation",
+            BigMapOrientation = _cat.CreateEntry("BigMapOrientation", Orientation.FollowView, "Big map orientation",
                 "FollowView = rotates with your view, NorthUp = north always up");
             BigMapInteractive = _cat.CreateEntry("BigMapInteractive", true, "Big map shows the cursor in Toggle mode (drag = pan)");
             BigMapMarginTop = _cat.CreateEntry("BigMapMarginTop", 20f, "Big map top margin (px @1080p)");

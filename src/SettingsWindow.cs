@@ -265,7 +265,7 @@ namespace MimesisMap
 
             Header(L("Большая карта", "Big map"));
             Choice(L("Режим клавиши", "Key mode"), Cfg.BigMapKeyMode, new[] { L("Удержание", "Hold"), L("Нажатие (вкл/выкл)", "Press to toggle") });
-            Choice(L("Ориентация", "Orientation"), Cfg.BigMapRotateE, new[] { L("Вращать по направлению взгляда", "Rotate with your view"), L("Север всегда сверху", "North up") });
+            Choice(L("Ориентация", "Orientation"), Cfg.BigMapOrientation, new[] { L("Вращать по направлению взгляда", "Rotate with your view"), L("Север всегда сверху", "North up") });
             Slider(L("Масштаб (1 = вся карта)", "Zoom (1 = whole map)"), Cfg.BigMapZoom, 0.5f, 12f, "0.0");
             Toggle(L("Курсор в режиме «Нажатие»: перетаскивание мышью сдвигает карту",
                 "Cursor in \"Press to toggle\" mode: drag with the mouse to pan"), Cfg.BigMapInteractive);

@@ -108,7 +108,7 @@ namespace MimesisMap.Tests
         {
             Enter(5, 0, 5);
             Cfg.BigMapKeyMode.Value = KeyMode.Toggle;
-            Cfg.BigMapRotateE.Value = Orientation.NorthUp;
+            Cfg.BigMapOrientation.Value = Orientation.NorthUp;
             var input = Level.Me.gameObject.GetComponent<PlayerInput>();
             Tap(UnityEngine.InputSystem.Key.Tab);
             Frames(1);
