@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using MelonLoader;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.AI;
 
 namespace MimesisMap
 {

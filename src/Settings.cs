@@ -1,9 +1,7 @@
 using System;
 using MelonLoader;
-using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
 
 namespace MimesisMap
 {

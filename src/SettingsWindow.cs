@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
 
 namespace MimesisMap
 {
