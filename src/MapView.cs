@@ -206,7 +206,7 @@ namespace MimesisMap
                 // the configurable margins so it can sit clear of the game's own UI.
                 float top = Mathf.Max(0f, Cfg.BigMapMarginTop.Value);
                 float bottom = Mathf.Max(0f, Cfg.BigMapMarginBottom.Value);
-                float side0 = Mathf.Max(0f, Cfg.BigMapMarginSide.Value);
+                float sideMargin = Mathf.Max(0f, Cfg.BigMapMarginSide.Value);
                 float usable = Mathf.Clamp(Cfg.BigMapSize.Value, 0.3f, 1f);
 
                 // The 200 px floor applies before the usable fraction. For example, a 1920x1080
@@ -214,7 +214,7 @@ namespace MimesisMap
                 // availW 1728. The width becomes min(1728, 1411.2) = 1411.2, and the y offset of
                 // -10 centres the panel between the margins.
                 float availH = Mathf.Max(200f, canvasSize.y - top - bottom) * usable;
-                float availW = Mathf.Max(200f, canvasSize.x - side0 * 2f) * usable;
+                float availW = Mathf.Max(200f, canvasSize.x - sideMargin * 2f) * usable;
                 side = availH;
                 _panel.anchorMin = _panel.anchorMax = _panel.pivot = new Vector2(0.5f, 0.5f);
                 _panel.anchoredPosition = new Vector2(0f, (bottom - top) * 0.5f);
@@ -349,13 +349,13 @@ namespace MimesisMap
                         // Rotated: every corner has to fit inside the circle that
                         // contains the panel, or the diagonals run off the edge when
                         // the map turns.
-                        float fit0 = 5f;
+                        float farthest = 5f;
                         foreach (var c in new[] { focus.min, focus.max,
                                                    new Vector2(focus.xMin, focus.yMax), new Vector2(focus.xMax, focus.yMin) })
-                            fit0 = Mathf.Max(fit0, Vector2.Distance(c, focusXZ));
+                            farthest = Mathf.Max(farthest, Vector2.Distance(c, focusXZ));
                         // For example, a panel half of 441 px minus 20 px of padding, with the
                         // farthest corner 60 m away, gives about 7.0 px per metre.
-                        fit = (Mathf.Min(panelHalf.x, panelHalf.y) - 20f) / fit0;
+                        fit = (Mathf.Min(panelHalf.x, panelHalf.y) - 20f) / farthest;
                     }
                     else
                     {
